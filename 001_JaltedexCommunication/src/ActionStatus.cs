@@ -1,0 +1,12 @@
+/*
+ * Outcome of one action, written to XML by member name.
+ */
+namespace Jaltedex.Communication
+{
+    public enum ActionStatus
+    {
+        Success,
+        Fail,
+        Cancelled
+    }
+}
