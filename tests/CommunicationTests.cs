@@ -40,7 +40,7 @@ namespace Jaltedex.Tests
             Assert.Equal(new[] { "2.1", "7", "3" }, new[] { read.ApplicationVersion, read.ConfigFileVersion, read.Version });
             Assert.Equal(new object[] { "Anna", 42 }, new[] { read.PanelMember[0].Value, read.PanelMember[1].Value });
             Assert.Equal("age", read.PanelMember[1].Id);
-            Assert.Equal(new[] { "DL;V04;BC;1" }, new[] { read.BarCodes.Blob });
+            Assert.Equal("DL;V04;BC;1", read.BarCodes.Blob);
             Assert.Equal(new[] { 11, 1 }, new[] { read.BarCodes.Length, read.BarCodes.Count });
             Assert.Equal(ClientActionType.GetBarcodes, read.ActionResults[0].Action);
             Assert.Equal(ActionStatus.Success, read.ActionResults[0].Status);
