@@ -33,6 +33,7 @@ namespace Jaltedex.Tests
         {
             Environment.SetEnvironmentVariable("CSP2_PORT", "7");
             Environment.SetEnvironmentVariable("CSP2_STATUS", null);
+            Environment.SetEnvironmentVariable("CSP2_READ_ERROR", null);
         }
 
         [Fact]
@@ -109,7 +110,7 @@ namespace Jaltedex.Tests
         }
 
         [Fact]
-        public void SystemStatusGivesTheBatteryOrAFault()
+        public void ReadBarcodesGivesTheBatteryOrThrowsADeviceFault()
         {
             Environment.SetEnvironmentVariable("CSP2_STATUS", "22");
             Assert.True(clicker.Open());
@@ -119,6 +120,12 @@ namespace Jaltedex.Tests
             Assert.True(clicker.Open());
             var error = Assert.Throws<ClickerException>(() => clicker.ReadBarcodes());
             Assert.Equal(-5, error.Result);
+
+            Environment.SetEnvironmentVariable("CSP2_STATUS", null);
+            Environment.SetEnvironmentVariable("CSP2_READ_ERROR", "-3");
+            Assert.True(clicker.Open());
+            error = Assert.Throws<ClickerException>(() => clicker.ReadBarcodes());
+            Assert.Equal(-3, error.Result);
         }
 
         public static class Throwing

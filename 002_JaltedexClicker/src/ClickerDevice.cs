@@ -120,9 +120,13 @@ namespace Jaltedex.Clicker
 
         private void ReadAllBarCodes(Barcodes barcodes)
         {
-            // ReadData's return value is taken as the packet count; packets are fetched by
-            // zero-based index, while SequenceNumber counts from 1.
+            // ReadData's return value is taken as the packet count, and a negative one is an error;
+            // packets are fetched by zero-based index, while SequenceNumber counts from 1.
             barcodes.Count = csp2.ReadData();
+            if (barcodes.Count < 0)
+            {
+                throw new ClickerException("ReadData", barcodes.Count, new object[0]);
+            }
             for (int i = 0; i < barcodes.Count; i++)
             {
                 var p = dynCsp2.Invoke<csp2.BarCodeDataPacket>("GetPacket", i);

@@ -4,7 +4,8 @@
  * would, with only the members that Jaltedex.Clicker calls, each returning a negative int for a
  * failure. Its settings are environment variables, read each time a port is opened: CSP2_PORT,
  * the one port number it answers on; CSP2_STATUS, what GetSystemStatus returns (0 when unset);
- * CSP2_SCANS, a file of stored scans, one a line as type;yyyyMMddHHmmss;text.
+ * CSP2_SCANS, a file of stored scans, one a line as type;yyyyMMddHHmmss;text; CSP2_READ_ERROR, a
+ * negative error code that ReadData returns in place of the scan count.
  */
 using System;
 using System.Collections.Generic;
@@ -24,6 +25,7 @@ namespace Opticon
         private static List<BarCodeDataPacket> scans = new List<BarCodeDataPacket>();
         private static int? openPort;
         private static int status;
+        private static int readError;
         private static TimeSpan clockOffset;
 
         public class BarCodeDataPacket
@@ -42,6 +44,7 @@ namespace Opticon
             string file = Environment.GetEnvironmentVariable("CSP2_SCANS");
             scans = file == null ? new List<BarCodeDataPacket>() : File.ReadAllLines(file).Where(x => x.Length > 0).Select(ParseScan).ToList();
             status = Convert.ToInt32(Environment.GetEnvironmentVariable("CSP2_STATUS"));
+            readError = Convert.ToInt32(Environment.GetEnvironmentVariable("CSP2_READ_ERROR"));
             openPort = port;
             return 0;
         }
@@ -59,7 +62,7 @@ namespace Opticon
         public static int PowerDown() => WhileOpen(() => 0);
         public static int GetSystemStatus() => WhileOpen(() => status);
         public static int DataAvailable() => WhileOpen(() => scans.Count > 0 ? 1 : 0);
-        public static int ReadData() => WhileOpen(() => scans.Count);
+        public static int ReadData() => WhileOpen(() => readError < 0 ? readError : scans.Count);
 
         public static int ClearData()
         {
