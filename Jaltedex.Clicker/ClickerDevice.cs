@@ -33,9 +33,8 @@ namespace Jaltedex.Clicker
 
         public bool Open()
         {
-            foreach (int portNumber in GetCandidatePorts())
+            foreach (int port in GetCandidatePorts())
             {
-                int port = portNumber;
                 // Interrogate runs only when Init returned 0, and Try maps a thrown exception to
                 // -1, so a port that throws is skipped just like one that fails.
                 if (Try(() => csp2.Init(port)) == 0 &&
@@ -85,16 +84,16 @@ namespace Jaltedex.Clicker
 
         public byte GetParameter(int parameter)
         {
-            byte[] b = new byte[1];
-            dynCsp2.Invoke("GetParam", parameter, b, b.Length);
-            return b[0];
+            byte[] buffer = new byte[1];
+            dynCsp2.Invoke("GetParam", parameter, buffer, buffer.Length);
+            return buffer[0];
         }
 
         public void SetParameter(int parameter, byte value)
         {
-            byte[] b = new byte[1];
-            b[0] = value;
-            dynCsp2.Invoke("SetParam", parameter, b, b.Length);
+            byte[] buffer = new byte[1];
+            buffer[0] = value;
+            dynCsp2.Invoke("SetParam", parameter, buffer, buffer.Length);
         }
 
         private static IEnumerable<int> GetCandidatePorts()
@@ -107,8 +106,7 @@ namespace Jaltedex.Clicker
                     string[] names = key.GetValueNames();
                     // Each value under SERIALCOMM holds a port name such as COM7; the digits after
                     // the COM prefix become the port number, here 7.
-                    var names2 = names.Where(x => x.StartsWith("\\Device\\Optovcm")).ToList();
-                    var candidates = names2.Select(x => Convert.ToInt32(key.GetValue(x).ToString().Substring("COM".Length))).ToList();
+                    var candidates = names.Where(x => x.StartsWith("\\Device\\Optovcm")).Select(x => Convert.ToInt32(key.GetValue(x).ToString().Substring("COM".Length))).ToList();
                     if (candidates.Count > 0)
                         return candidates;
                 }
@@ -129,15 +127,14 @@ namespace Jaltedex.Clicker
             }
             for (int i = 0; i < barcodes.Count; i++)
             {
-                var p = dynCsp2.Invoke<csp2.BarCodeDataPacket>("GetPacket", i);
-                var barcode = new Barcode
+                var packet = dynCsp2.Invoke<csp2.BarCodeDataPacket>("GetPacket", i);
+                barcodes.Add(new Barcode
                     {
-                        BarcodeType = p.iId,
-                        ScanDate = p.dtTimestamp,
+                        BarcodeType = packet.iId,
+                        ScanDate = packet.dtTimestamp,
                         SequenceNumber = i + 1,
-                        Value = p.strBarData
-                    };
-                barcodes.Add(barcode);
+                        Value = packet.strBarData
+                    });
             }
         }
 
@@ -152,14 +149,12 @@ namespace Jaltedex.Clicker
 
         private static string GetBatteryStatus()
         {
-            bool deviceBattery = csp2.GetSystemStatus() != BatteryLowStatus;
-            return deviceBattery ? BatteryHigh : BatteryLow;
+            return csp2.GetSystemStatus() != BatteryLowStatus ? BatteryHigh : BatteryLow;
         }
 
         private DateTime GetClickerTime()
         {
-            DateTime time = dynCsp2.Invoke<DateTime>("GetTime");
-            return time;
+            return dynCsp2.Invoke<DateTime>("GetTime");
         }
         
         private string GetOperatingSystem()
@@ -171,8 +166,7 @@ namespace Jaltedex.Clicker
 
         private string GetDeviceId()
         {
-            var deviceId = dynCsp2.Invoke<string>("GetDeviceId");
-            return deviceId;
+            return dynCsp2.Invoke<string>("GetDeviceId");
         }
 
         /// <summary>

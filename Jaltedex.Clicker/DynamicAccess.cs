@@ -37,7 +37,7 @@ namespace Jaltedex.Clicker
                 var outParameter = methodInfo.GetParameters().SingleOrDefault(x => x.IsOut && !x.ParameterType.IsArray);
                 object[] actualArgs = outParameter == null
                     ? args
-                    : AddOutParameter<TReturn>(args, ref outParameter);
+                    : AddOutParameter<TReturn>(args, outParameter);
 
                 int result = (int) methodInfo.Invoke(null, actualArgs);
                 if (result < 0)
@@ -54,12 +54,11 @@ namespace Jaltedex.Clicker
             }
         }
 
-        private static object[] AddOutParameter<TReturn>(object[] args, ref ParameterInfo outParameter)
+        private static object[] AddOutParameter<TReturn>(object[] args, ParameterInfo outParameter)
         {
-            var l = args.ToList();
-            l.Insert(outParameter.Position, default(TReturn));
-            var actualArgs = l.ToArray();
-            return actualArgs;
+            var actualArgs = args.ToList();
+            actualArgs.Insert(outParameter.Position, default(TReturn));
+            return actualArgs.ToArray();
         }
     }
 }

@@ -36,7 +36,7 @@ namespace Jaltedex.Clicker
             {
                 // Example: SetParam called with 5, a one-byte buffer and 1, returning -3, gives
                 // Error executing method SetParam with arguments 5, System.Byte[], 1. Result: -3.
-                string parameters = Args.Length > 0 ? " with arguments " + string.Join(", ", Args.Select(Convert.ToString).ToArray()) : string.Empty;
+                string parameters = Args.Length > 0 ? " with arguments " + string.Join(", ", Args.Select(Convert.ToString)) : string.Empty;
                 if (Result == null)
                     return string.Format("Error executing method {0}{1}. Exception: {2}", Method, parameters, InnerException.Message);
                 return string.Format("Error executing method {0}{1}. Result: {2}", Method, parameters, Result);

@@ -17,8 +17,7 @@ namespace Jaltedex.Communication
             var settings = new XmlReaderSettings { DtdProcessing = DtdProcessing.Prohibit, XmlResolver = null };
             using (var reader = XmlReader.Create(input, settings))
             {
-                var m = (T)Serializer.Deserialize(reader);
-                return m;
+                return (T)Serializer.Deserialize(reader);
             }
         }
 
